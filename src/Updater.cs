@@ -9,13 +9,14 @@ namespace VRHustlerUpdate
     {
         private static string __license;
         private static string __VRCDirectory;
+        private static string __portal = Environment.GetEnvironmentVariable("UPDATES_PORTAL") ?? "https://www.updates-portal.example";
 
         private static void Main()
         {
             if (string.IsNullOrEmpty(License))
             {
                 Print("[Updater]", "File license not found.");
-                System.Diagnostics.Process.Start("https://www.updates-portal.example/account");
+                System.Diagnostics.Process.Start(__portal + "/account");
                 Console.ReadKey();
             }
             else
@@ -27,7 +28,7 @@ namespace VRHustlerUpdate
 
                 using (WebClient c = new WebClient())
                 {
-                    c.BaseAddress = "https://www.updates-portal.example";
+                    c.BaseAddress = __portal;
                     try
                     {
                         bool explicitness = false;
@@ -42,7 +43,7 @@ namespace VRHustlerUpdate
                             {
                                 using (WebClient cs = new WebClient())
                                 {
-                                    cs.BaseAddress = "https://www.updates-portal.example";
+                                    cs.BaseAddress = __portal;
                                     cs.DownloadFile("/api/" + License + "/file/" + updateShit[0], updateShit[1].Replace("%VRChat%/", VRCDirectory));
                                     Print("[Update]", "Args: " + updateShit[0] + " " + updateShit[1]);
                                 }
