@@ -57,7 +57,7 @@ namespace VRHustlerUpdate.Tests
             File.WriteAllText(root + "License", "licence-text");
             File.WriteAllText(root + "VRCDirectory.txt", Folder("old", "VRChat.exe"));
             string good = Folder("good", "VRChat.exe", "start_protected_game.exe");
-            string output = Run(Folder("other", "start_protected_game.exe") + "\n" + good + "VRChat.exe\n", out int exitCode);
+            string output = Run(Folder("other", "start_protected_game.exe") + "\n" + good + "VRChat.exe\n", out _);
 
             Assert.Equal(3, output.Split(new[] { "Move here VRChat.exe: " }, StringSplitOptions.None).Length);
             Assert.Contains("VRChat Directory: " + good, output);
@@ -71,7 +71,7 @@ namespace VRHustlerUpdate.Tests
             File.WriteAllText(root + "License", "licence-text");
             string good = Folder("good", "VRChat.exe", "start_protected_game.exe");
             File.WriteAllText(root + "VRCDirectory.txt", good);
-            string output = Run("", out int exitCode);
+            string output = Run("", out _);
 
             Assert.DoesNotContain("Move here VRChat.exe", output);
             Assert.Contains("(403) Licence refused", output);
