@@ -31,7 +31,7 @@ namespace VRHustlerUpdate
                     c.BaseAddress = __portal;
                     try
                     {
-                        bool explicitness = false;
+                        bool downloadFailed = false;
                         string[] updateUrls = c.DownloadString("/api/" + License + "/update").Split('\n');
                         foreach (string updateUrl in updateUrls)
                         {
@@ -51,11 +51,11 @@ namespace VRHustlerUpdate
                             catch (Exception f)
                             {
                                 Print("[Update]", $"Args: {updateShit[0]} {updateShit[1]}\nException: {f}");
-                                explicitness = true;
+                                downloadFailed = true;
                             }
                         }
 
-                        if (explicitness)
+                        if (downloadFailed)
                             Console.ReadKey();
                     }
                     catch (Exception ex)
