@@ -16,7 +16,7 @@ namespace VRHustlerUpdate
             if (string.IsNullOrEmpty(License))
             {
                 Print("[Updater]", "File license not found.");
-                System.Diagnostics.Process.Start(__portal + "/account");
+                Process.Start(__portal + "/account");
                 Console.ReadKey();
             }
             else
@@ -61,7 +61,7 @@ namespace VRHustlerUpdate
                     catch (Exception ex)
                     {
                         Print("[Update]", $"Exception: {ex}");
-                        Console.ReadKey(); ;
+                        Console.ReadKey();
                     }
                 }
             }
